@@ -119,6 +119,7 @@ public class TesiraDspDriver : IDspDriver
 				// Controls are initialized, and Initialized raised, before StatusChanged reports
 				// Ready. A Ready seen again runs both once more.
 				RegisterComponents();
+				IsInitialized = true;
 				Initialized?.Invoke(this, true);
 				break;
 			case StatusCodes.Unknown:
@@ -126,6 +127,7 @@ public class TesiraDspDriver : IDspDriver
 				return;
 		}
 
+		Status = newStatus;
 		StatusChanged?.Invoke(this, newStatus);
 	}
 
