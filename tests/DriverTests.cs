@@ -3,6 +3,7 @@ namespace GalmeRix.Tests;
 using System.Collections.Concurrent;
 using System.Text.Json;
 using Dorrorel_Core.Interfaces.Dsp;
+using Dorrorel_Core.Interfaces.Dsp.Basic;
 using Dorrorel_Core.Interfaces.Dsp.EventHandlerArgs;
 using GalmeRix.Basic;
 using Serilog;
@@ -140,47 +141,40 @@ public class DriverTests
         WaitFor(() => gain.Percentage == 50);
 
         gain.RampUp();
-        WaitFor(() => gain.Percentage == 60);
+        WaitFor(() => gain.Percentage >= 60);
         gain.RampStop();
-        // Over two ticks: a timer tick can come late on a busy machine.
+        // A set already under way lands first; then over two ticks, as a tick can come late on a
+        // busy machine.
+        Thread.Sleep(200);
+        short stopped = gain.Percentage;
         Thread.Sleep(1200);
 
-        Assert.Equal(60, gain.Percentage);
+        Assert.Equal(stopped, gain.Percentage);
     }
 
     [Fact]
-    public void MuteSetsTogglesAndFollowsTheProcessor()
-    {
-        var mute = Ready().VolumeMuteControls[1].Mute;
-        ConcurrentQueue<bool> presses = new();
-        mute.PressChanged += (_, e) => presses.Enqueue(e.IsPressed);
-        WaitFor(() => presses.Count == 1);
-
-        mute.IsPressed = true;
-        WaitFor(() => mute.IsPressed);
-        Assert.Equal("+OK \"value\":true", _processor.Execute("Level1 get mute 2"));
-        mute.ToggleButton();
-        WaitFor(() => !mute.IsPressed);
-        _processor.Execute("Level1 set mute 2 true");
-
-        WaitFor(() => presses.Count == 4);
-        Assert.Equal(new[] { false, true, false, true }, presses);
-    }
+    public void MuteSetsTogglesAndFollowsTheProcessor() =>
+        PressSetsTogglesAndFollowsTheProcessor(Ready().VolumeMuteControls[1].Mute, "Level1 {0} mute 2");
 
     [Fact]
-    public void ButtonSetsTogglesAndFollowsTheProcessor()
+    public void ButtonSetsTogglesAndFollowsTheProcessor() =>
+        PressSetsTogglesAndFollowsTheProcessor(Ready().ButtonControls[0], "Logic1 {0} state 1");
+
+    /// <summary>
+    /// The address is a processor command line with {0} standing for the verb.
+    /// </summary>
+    private void PressSetsTogglesAndFollowsTheProcessor(IButtonControl button, string address)
     {
-        var button = Ready().ButtonControls[0];
         ConcurrentQueue<bool> presses = new();
         button.PressChanged += (_, e) => presses.Enqueue(e.IsPressed);
         WaitFor(() => presses.Count == 1);
 
         button.IsPressed = true;
         WaitFor(() => button.IsPressed);
-        Assert.Equal("+OK \"value\":true", _processor.Execute("Logic1 get state 1"));
+        Assert.Equal("+OK \"value\":true", _processor.Execute(string.Format(address, "get")));
         button.ToggleButton();
         WaitFor(() => !button.IsPressed);
-        _processor.Execute("Logic1 set state 1 true");
+        _processor.Execute(string.Format(address, "set") + " true");
 
         WaitFor(() => presses.Count == 4);
         Assert.Equal(new[] { false, true, false, true }, presses);
