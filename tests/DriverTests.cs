@@ -135,7 +135,7 @@ public class DriverTests
     }
 
     [Fact]
-    public void RampStopHaltsTheRamp()
+    public void RampStopAndANewRampHaltTheRunningRamp()
     {
         var gain = Ready("Level1 set level 1 -44").VolumeMuteControls[0].Gain;
         WaitFor(() => gain.Percentage == 50);
@@ -150,6 +150,13 @@ public class DriverTests
         Thread.Sleep(1200);
 
         Assert.Equal(stopped, gain.Percentage);
+
+        gain.RampDown();
+        WaitFor(() => gain.Percentage < stopped);
+        gain.RampUp();
+        WaitFor(() => gain.Percentage == 100);
+        Thread.Sleep(1200);
+        Assert.Equal(100, gain.Percentage);
     }
 
     [Fact]
@@ -184,6 +191,11 @@ public class DriverTests
     public void RouterRoutesByNameAndIndexClearsOnRepeatAndIgnoresWhatIsOutOfRange()
     {
         var matrix = Ready().RouterControls[0];
+        // Unsubscribed, the repeat still clears the route.
+        matrix.Route(2, 2);
+        WaitFor(() => matrix.Outputs[1].SelectedInput == 2);
+        matrix.Route(2, 2);
+        WaitFor(() => _processor.Execute("Matrix1 get input 2") == "+OK \"value\":0");
         ConcurrentQueue<RouterChangedEventArgs> changes = new();
         matrix.RouterChanged += (_, e) => changes.Enqueue(e);
         WaitFor(() => changes.Count == 2);

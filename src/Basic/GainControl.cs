@@ -21,7 +21,7 @@ public class GainControl : IdControls, IGainControl, IDorrorelRoomInfo {
     private System.Threading.Timer? _rate;
     /// <summary>
     /// Ramp is the time a full 0-100 sweep should take. Each 500 ms tick moves 100 / (2 * seconds)
-    /// percent, so the default 5 s gives 10 percent per tick.
+    /// percent, at least 1, so the default 5 s gives 10 percent per tick.
     /// </summary>
     public TimeSpan Ramp { get; set; } = TimeSpan.FromSeconds(5);
     private double _value;
@@ -99,9 +99,9 @@ public class GainControl : IdControls, IGainControl, IDorrorelRoomInfo {
     private void GainOnGainChanged(object? sender, Dorrorel_DotNetTesiraDspDriver.Components.GainChangedEventArgs e) {
         ClassLogger.Debug("Gain Changed on: {Room}-{Name} to {Value}", Room, Name, e.Value);
         _value = e.Value;
-        // Stores the value as tenths of a decibel, so -12.3 becomes -123. Rounding to one decimal
-        // comes before the multiply-free cast, and values beyond the short range overflow.
-        _decibels = (short)Math.Round(_value * 10, 1);
+        // Stores the value as tenths of a decibel, so -12.3 becomes -123. Rounding to a whole tenth
+        // comes before the cast, and values beyond the short range overflow.
+        _decibels = (short)Math.Round(_value * 10);
         _percentage = e.Percentage;
         _label = e.Label;
         var gainControlEventArgs = new GainChangedEventArgs {
@@ -114,7 +114,7 @@ public class GainControl : IdControls, IGainControl, IDorrorelRoomInfo {
         ClassLogger.Debug("Getting Gain State for: {Room}-{Name}", Room, Name);
         var gain = await _gain.Get();
         _label = gain.Label;
-        _decibels = (short)Math.Round(gain.Value * 10, 1);
+        _decibels = (short)Math.Round(gain.Value * 10);
         _percentage = gain.Percentage;
         _value = gain.Value;
     }
@@ -123,7 +123,7 @@ public class GainControl : IdControls, IGainControl, IDorrorelRoomInfo {
         ClassLogger.Debug("Setting Gain Value for: {Room}-{Name} to: {Value}", Room, Name, value);
         var gain = await _gain.SetValue(value);
         _label = gain.Label;
-        _decibels = (short)Math.Round(gain.Value * 10, 1);
+        _decibels = (short)Math.Round(gain.Value * 10);
         _percentage = gain.Percentage;
         _value = gain.Value;
     }
@@ -132,7 +132,7 @@ public class GainControl : IdControls, IGainControl, IDorrorelRoomInfo {
         ClassLogger.Debug("Setting Gain Percentage for: {Room}-{Name} to: {Value}", Room, Name, value);
         var gain = await _gain.SetPercentage(value);
         _label = gain.Label;
-        _decibels = (short)Math.Round(gain.Value * 10, 1);
+        _decibels = (short)Math.Round(gain.Value * 10);
         _percentage = gain.Percentage;
         _value = gain.Value;
     }
@@ -146,8 +146,8 @@ public class GainControl : IdControls, IGainControl, IDorrorelRoomInfo {
 
     public void RampDown() {
         ClassLogger.Debug("Ramping Down Gain: {Room}-{Name}", Room, Name);
-        // Each call creates a new timer and overwrites _rate without stopping the previous one.
-        // RampStop only halts the latest timer.
+        // Each call halts the previous ramp's timer before it creates a new one.
+        _rate?.Change(-1, -1);
         _rate = new System.Threading.Timer(s => {
             // Steps from the cached percentage, which updates only after the previous asynchronous
             // set completes, so steps can repeat when the device is slow.
@@ -157,7 +157,7 @@ public class GainControl : IdControls, IGainControl, IDorrorelRoomInfo {
             if(currentGain <= 100.0 / (2.0 * Ramp.TotalSeconds)) {
                 currentGain = 0;
             } else {
-                currentGain -= (short)(100.0 / (2.0 * Ramp.TotalSeconds));
+                currentGain -= Math.Max((short)1, (short)(100.0 / (2.0 * Ramp.TotalSeconds)));
             }
             Task.Run(async () => {
                 await SetPercentage(currentGain);
@@ -177,9 +177,10 @@ public class GainControl : IdControls, IGainControl, IDorrorelRoomInfo {
 
     public void RampUp() {
         ClassLogger.Debug("Ramping Up Gain: {Room}-{Name}", Room, Name);
+        _rate?.Change(-1, -1);
         _rate = new System.Threading.Timer(s => {
             var currentGain = Percentage;
-            currentGain += (short)(100.0 / (2.0 * Ramp.TotalSeconds));
+            currentGain += Math.Max((short)1, (short)(100.0 / (2.0 * Ramp.TotalSeconds)));
 
             // Clamps to 100 and halts the timer, so the ramp never requests more than full scale.
             if (currentGain >= 100) {

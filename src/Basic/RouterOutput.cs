@@ -94,9 +94,10 @@ public class RouterOutput : IRouterOutput, IDorrorelRoomInfo
         }
         else
         {
-            // SelectedInput is not changed here; SelectorOnSelectorChanged updates it when the
-            // selector reports the change.
+            // SelectedInput is set here too, as SelectorOnSelectorChanged only runs while
+            // OutputChanged has a subscriber.
             await _selector.SetInput(value);
+            SelectedInput = value;
             return value;
         }
     }
