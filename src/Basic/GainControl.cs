@@ -18,7 +18,7 @@ public class GainControl : IdControls, IGainControl, IDorrorelRoomInfo {
     private ILogger _classLogger = Log.Logger.ForContext<GainControl>();
     private EventHandler<IGainControl, GainChangedEventArgs>? _onGainChanged;
     private short _percentage;
-    private System.Threading.Timer? _rate;
+    private System.Threading.Timer? _rampTimer;
     /// <summary>
     /// Ramp is the time a full 0-100 sweep should take. Each 500 ms tick moves 100 / (2 * seconds)
     /// percent, at least 1, so the default 5 s gives 10 percent per tick.
@@ -147,8 +147,8 @@ public class GainControl : IdControls, IGainControl, IDorrorelRoomInfo {
     public void RampDown() {
         ClassLogger.Debug("Ramping Down Gain: {Room}-{Name}", Room, Name);
         // Each call halts the previous ramp's timer before it creates a new one.
-        _rate?.Change(-1, -1);
-        _rate = new System.Threading.Timer(s => {
+        _rampTimer?.Change(Timeout.Infinite, Timeout.Infinite);
+        _rampTimer = new System.Threading.Timer(s => {
             // Steps from the cached percentage, which updates only after the previous asynchronous
             // set completes, so steps can repeat when the device is slow.
             var currentGain = Percentage;
@@ -164,21 +164,21 @@ public class GainControl : IdControls, IGainControl, IDorrorelRoomInfo {
             });
             // Halts the timer with infinite due time and period once zero is reached. The last set
             // may still be pending.
-            if(currentGain == 0) _rate.Change(-1, -1);
-        }, null, TimeSpan.FromSeconds(0), TimeSpan.FromMilliseconds(500));
+            if(currentGain == 0) _rampTimer.Change(Timeout.Infinite, Timeout.Infinite);
+        }, null, TimeSpan.Zero, TimeSpan.FromMilliseconds(500));
     }
     
     public void RampStop() {
         ClassLogger.Debug("Stop Ramping Gain: {Room}-{Name}", Room, Name);
-        // Halting with -1/-1 leaves the timer undisposed. A null check covers the case where no
+        // Halting the timer this way leaves it undisposed. A null check covers the case where no
         // ramp ever started.
-        _rate?.Change(-1, -1);
+        _rampTimer?.Change(Timeout.Infinite, Timeout.Infinite);
     }
 
     public void RampUp() {
         ClassLogger.Debug("Ramping Up Gain: {Room}-{Name}", Room, Name);
-        _rate?.Change(-1, -1);
-        _rate = new System.Threading.Timer(s => {
+        _rampTimer?.Change(Timeout.Infinite, Timeout.Infinite);
+        _rampTimer = new System.Threading.Timer(s => {
             var currentGain = Percentage;
             currentGain += Math.Max((short)1, (short)(100.0 / (2.0 * Ramp.TotalSeconds)));
 
@@ -187,13 +187,13 @@ public class GainControl : IdControls, IGainControl, IDorrorelRoomInfo {
                 Task.Run(async () => {
                     await SetPercentage(100);
                 });
-                _rate.Change(-1, -1);
+                _rampTimer.Change(Timeout.Infinite, Timeout.Infinite);
                 return;
             }
             Task.Run(async () => {
                 await SetPercentage(currentGain);
             });
-        }, null, TimeSpan.FromSeconds(0), TimeSpan.FromMilliseconds(500));
+        }, null, TimeSpan.Zero, TimeSpan.FromMilliseconds(500));
     }
 
     public override string ToString() => _gain.ToString();
