@@ -19,6 +19,6 @@ internal static class Functions
     {
         // The counter advances before the offset is added, so the first id is IdOffset + 1; with
         // IdOffset 100 the ids run 101, 102, 103. Both additions wrap at 65536.
-        return (ushort) ((_currentId = (ushort) (_currentId + 1)) + IdOffset);
+        return (ushort) (++_currentId + IdOffset);
     }
 }

@@ -120,7 +120,6 @@ public class RouterControl : IdControls, IRouterControl
     {
         ClassLogger.Debug("Constructing Router Control {Room}-{Name}", routerConfig.Room, routerConfig.Name);
         _routerConfig = routerConfig;
-        DotNetTesiraDriver driver = tesiraDriver;
         // Ids are numbered per router: inputs first from 1, then outputs go on from the same
         // counter. With 3 inputs and 2 outputs, outputs get ids 4 and 5.
         ushort id = 1;
@@ -144,7 +143,7 @@ public class RouterControl : IdControls, IRouterControl
             ClassLogger.Debug("Router Is Source Selector. Configuring only one Output");
             // A source selector has a single output, bound to selector 1, and that output always
             // has Id 1.
-            SourceSelectorControl.SourceSelector sourceSelector = driver.AddSourceSelector(_routerConfig.RouterInstanceTag, (ushort) routerConfig.Inputs.Count);
+            SourceSelectorControl.SourceSelector sourceSelector = tesiraDriver.AddSourceSelector(_routerConfig.RouterInstanceTag, (ushort) routerConfig.Inputs.Count);
             string outputRoom = _routerConfig.Outputs[0].Room == "" ? _routerConfig.Room : _routerConfig.Outputs[0].Room;
             Outputs.Add(new RouterOutput(sourceSelector.Selectors[1])
             {
@@ -157,7 +156,7 @@ public class RouterControl : IdControls, IRouterControl
         }
         else
         {
-            Dorrorel_DotNetTesiraDspDriver.RouterControl.Router router = driver.AddRouter(_routerConfig.RouterInstanceTag, (ushort) routerConfig.Inputs.Count, (ushort) routerConfig.Outputs.Count);
+            Dorrorel_DotNetTesiraDspDriver.RouterControl.Router router = tesiraDriver.AddRouter(_routerConfig.RouterInstanceTag, (ushort) routerConfig.Inputs.Count, (ushort) routerConfig.Outputs.Count);
             // Selectors are 1-based, so the first configured output binds to router.Selectors[1].
             int routerChannel = 1;
             foreach (RouterConfig.RouterOutputConfig outputConfig in _routerConfig.Outputs)

@@ -35,7 +35,6 @@ public class VolumeMuteControl : IdControls, IVolumeMuteControl
     internal VolumeMuteControl(VolumeMuteControlConfig volumeMuteControlConfig, DotNetTesiraDriver tesiraDriver) : base(volumeMuteControlConfig)
     {
         ClassLogger.Debug("Constructing Volume-Mute Control {Room}-{Name}", volumeMuteControlConfig.Room, volumeMuteControlConfig.Name);
-        VolumeMuteControlConfig config = volumeMuteControlConfig;
         // The level block is registered with its channel count set to the configured channel, so
         // that number is the highest channel it has.
         Dorrorel_DotNetTesiraDspDriver.LevelControl.Level level = tesiraDriver.AddLevel(volumeMuteControlConfig.LevelInstanceTag, volumeMuteControlConfig.LevelChannel);
@@ -44,8 +43,8 @@ public class VolumeMuteControl : IdControls, IVolumeMuteControl
         Gain dorrorelGain = level.Gains[channel];
         Dorrorel_DotNetTesiraDspDriver.Components.Mute dorrorelMute = level.Mutes[channel];
 
-        Gain = new GainControl(config, dorrorelGain);
-        Mute = new MuteControl(config, dorrorelMute);
+        Gain = new GainControl(volumeMuteControlConfig, dorrorelGain);
+        Mute = new MuteControl(volumeMuteControlConfig, dorrorelMute);
     }
     
     public void Initialize()
