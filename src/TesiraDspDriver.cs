@@ -186,9 +186,9 @@ public class TesiraDspDriver : IDspDriver
 		}
 
 		ClassLogger.Debug("Initializing List Controls");
-		foreach (IListControl stringControl in ListControls)
+		foreach (IListControl listControl in ListControls)
 		{
-			stringControl.Initialize();
+			listControl.Initialize();
 		}
 
 	}

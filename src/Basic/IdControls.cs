@@ -6,11 +6,11 @@ namespace GalmeRix.Basic;
 /// Shared base holding the room-info fields that are copied from configuration.
 /// </summary>
 public class IdControls : IDorrorelRoomInfo {
-    internal IdControls(BaseConfigurationConfig buttonBaseConfigurationConfig) {
-        Name = buttonBaseConfigurationConfig.Name;
-        Room = buttonBaseConfigurationConfig.Room;
-        Type = buttonBaseConfigurationConfig.Type;
-        Icon = buttonBaseConfigurationConfig.Icon;
+    internal IdControls(BaseConfigurationConfig baseConfigurationConfig) {
+        Name = baseConfigurationConfig.Name;
+        Room = baseConfigurationConfig.Room;
+        Type = baseConfigurationConfig.Type;
+        Icon = baseConfigurationConfig.Icon;
         // Every construction gets a new Id, so Id identifies this instance and does not come from
         // the configuration.
         Id = Functions.NewId();

@@ -95,7 +95,7 @@ internal class LogicStateControl : IdControls, IButtonControl {
     /// Toggling happens on the device, and the cached state comes from the device's reply instead
     /// of being flipped locally.
     /// </summary>
-    private async Task ToggleMute() {
+    private async Task ToggleState() {
         var result = await _state.Toggle();
         _label = result.Label;
         _isPressed = result.IsSet;
@@ -111,7 +111,7 @@ internal class LogicStateControl : IdControls, IButtonControl {
     public void ToggleButton() {
         ClassLogger.Debug("Toggling Logic State for: {Room}-{Name}", Room, Name);
         Task.Run(async () => {
-            await ToggleMute();
+            await ToggleState();
         });
     }
 }
